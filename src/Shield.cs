@@ -116,9 +116,9 @@ namespace Velvora.Hurdle.NetStandard
 
                 return streamReader.ReadToEnd();
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                throw new CryptographicException("The passed text could not be decrypted", ex);
             }
         }
         private byte[] GetKey()
