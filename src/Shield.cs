@@ -253,7 +253,7 @@ namespace Velvora.Hurdle.NetStandard
                 hipoAscii += i < texto.Length - 1 ? texto.Substring(i, 1) + "." : texto.Substring(i, 1);
 
             var aleatorias = new Random();
-            var valoresAscii = hipoAscii.Split('.');
+            var valoresAscii = hipoAscii.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
 
             texto = string.Empty;
 

@@ -48,15 +48,17 @@ namespace Velvora.Hurdle.NetStandard.Tests
             Assert.Equal("The passed object must be marked as serializable", ex.Message);
         }
 
-        [Fact]
-        public void CriptLessGivesDigitsThatDecriptLessTurnsBack()
+        [Theory]
+        [InlineData("Light text!")]
+        [InlineData("")]
+        public void CriptLessGivesDigitsThatDecriptLessTurnsBack(string text)
         {
             var shield = new Shield(CryptProvider.Rijndael);
 
-            var encoded = shield.CriptLess("Light text!");
+            var encoded = shield.CriptLess(text);
 
             Assert.True(encoded.All(char.IsDigit));
-            Assert.Equal("Light text!", shield.DecriptLess(encoded));
+            Assert.Equal(text, shield.DecriptLess(encoded));
         }
     }
 }
