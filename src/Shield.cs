@@ -84,8 +84,7 @@ namespace Velvora.Hurdle.NetStandard
         private string Encrypt(string textoDescriptografado)
         {
             var textoDescriptografadoBytearray = Encoding.UTF8.GetBytes(textoDescriptografado);
-            var key = GetKey();
-            _algorithm.Key = key;
+            _algorithm.Key = GetKey();
             SetIv();
             
             var transformacao = _algorithm.CreateEncryptor();
@@ -102,8 +101,7 @@ namespace Velvora.Hurdle.NetStandard
         private string Decrypt(string textoCriptografado)
         {
             var texto = Convert.FromBase64String(textoCriptografado);
-            var key = GetKey();
-            _algorithm.Key = key;
+            _algorithm.Key = GetKey();
             SetIv();
 
             var transformacao = _algorithm.CreateDecryptor();
@@ -202,8 +200,7 @@ namespace Velvora.Hurdle.NetStandard
         public string Lock(string valueToLock)
         {
             var rand = new Random();
-            var textoExtra = valueToLock;
-            var vlr = new StringBuilder(textoExtra.Length);
+            var vlr = new StringBuilder(valueToLock.Length);
 
             for (var i = 1; i <= 7; i++)
                 if (i == 4)
@@ -212,10 +209,8 @@ namespace Velvora.Hurdle.NetStandard
                 }
                 else
                 {
-                    var y = textoExtra;
-
-                    foreach (var unused in y)
-                        vlr.Append(textoExtra[rand.Next(textoExtra.Length)]);
+                    foreach (var unused in valueToLock)
+                        vlr.Append(valueToLock[rand.Next(valueToLock.Length)]);
                 }
 
             return Encrypt(vlr.ToString());
