@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -236,9 +235,8 @@ namespace Velvora.Hurdle.NetStandard
             //Converte cada caractere em um número inteiro.
             for (var i = 0; i < tamanho; i++)
             {
-                int caracter = Convert.ToChar(hipoAscii.Substring(i, 1));
-                var valorCaracter = Convert.ToInt32(caracter.ToString(CultureInfo.InvariantCulture));
-                texto += $"{Convert.ToInt32(valorCaracter):000}";
+                int caracter = hipoAscii[i];
+                texto += $"{caracter:000}";
             }
 
             hipoAscii = string.Empty;
@@ -256,10 +254,9 @@ namespace Velvora.Hurdle.NetStandard
             foreach (var t in valoresAscii)
             {
                 int caracter = Convert.ToChar(t);
-                var valoresAscii2Digitos = Convert.ToInt32(caracter.ToString(CultureInfo.InvariantCulture));
                 var stringAleatoria = aleatorias.Next(_randomChars.Count);
 
-                texto += $"{_randomChars[stringAleatoria]}{Convert.ToInt32(valoresAscii2Digitos):000}";
+                texto += $"{_randomChars[stringAleatoria]}{caracter:000}";
             }
 
             return texto;
@@ -299,7 +296,7 @@ namespace Velvora.Hurdle.NetStandard
                 var caracter2 = Convert.ToChar(Convert.ToInt32(nova.Substring(3, 3)));
                 var caracter3 = Convert.ToChar(Convert.ToInt32(nova.Substring(6, 3)));
 
-                texto += Convert.ToChar(Convert.ToInt32($"{caracter}{caracter2}{caracter3}")).ToString();
+                texto += Convert.ToChar(Convert.ToInt32($"{caracter}{caracter2}{caracter3}"));
                 nova = string.Empty;
             }
 
