@@ -254,9 +254,9 @@ namespace Velvora.Hurdle.NetStandard
             foreach (var t in valoresAscii)
             {
                 int caracter = Convert.ToChar(t);
-                var stringAleatoria = aleatorias.Next(_randomChars.Count);
+                var indiceAleatorio = aleatorias.Next(_randomChars.Count);
 
-                texto += $"{_randomChars[stringAleatoria]}{caracter:000}";
+                texto += $"{_randomChars[indiceAleatorio]}{caracter:000}";
             }
 
             return texto;
